@@ -7,7 +7,6 @@ using Microsoft.UI.Xaml.Controls;
 using VeltaRex.Contracts;
 using VeltaRex.Screens;
 using VeltaRex.Shell;
-using VeltaRex.Support;
 
 namespace VeltaRex;
 

@@ -81,7 +81,7 @@ namespace VeltaRex.Contracts
     /// 页面状态。empty/loading/offline/error/permission/end/zero/feedback 是规约化词表;
     /// 未知取值按 Normal 处理。
     /// </summary>
-    public enum PageState { Normal, Empty, Loading, Offline, Error, Permission, End, Zero, Feedback }
+    public enum PageState { Normal, Empty, Loading, Offline, Error, Permission, End, Zero, Feedback, PartialData }
 
     public static class PageStateX
     {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
-using VeltaRex.A11y;
 using VeltaRex.Contracts;
 
 namespace VeltaRex.DesignSystem;

@@ -23,7 +23,7 @@ public static class Ds
     public static double Font(string name) => T.FontSize(name);
 
     /// Stable id as name + Tag (twin of .accessibilityIdentifier; UI Automation).
-    public static TControl Id<TControl>(TControl el, string id) where TControl : FrameworkElement
+    public static TControl Id<TControl>(this TControl el, string id) where TControl : FrameworkElement
     {
         AutomationProperties.SetAutomationId(el, id);
         // Any Tag already on the element is overwritten by the id.
@@ -148,7 +148,7 @@ public static class Ds
     }
 
     /// Small chip with a hairline border; shows a dash unless the band is shown.
-    public static Border GradeRankChip(string subjectId, GradeBand? band, bool showBand = false)
+    public static Border GradeRankChip(string subjectId, GradeBand? band = null, bool showBand = false)
     {
         var box = new Border
         {

@@ -21,7 +21,7 @@ namespace VeltaRex.Grading
             // The cuts are checked in order and the first one the value passes wins. A value equal
             // to a cut moves on to the next check. With cuts [40,30,20,10]: 25 gives B, 30 gives
             // B, and 10 gives S.
-            if (direction == ScoreDirection.HigherIsBetter)
+            if (direction == ScoreDirection.LowerIsBetter)
             {
                 if (v > c0) return GradeBand.D;
                 if (v > c1) return GradeBand.C;
@@ -51,10 +51,10 @@ namespace VeltaRex.Grading
             // culture: 125.4 gives "125", 12.34 gives "12.3".
             static string Fmt(double v) => v >= 100 ? v.ToString("0", System.Globalization.CultureInfo.InvariantCulture)
                                                     : v.ToString("0.0", System.Globalization.CultureInfo.InvariantCulture);
-            var ge = direction == ScoreDirection.HigherIsBetter ? "≤" : "≥";
-            var lt = direction == ScoreDirection.HigherIsBetter ? ">" : "<";
+            var ge = direction == ScoreDirection.LowerIsBetter ? "≤" : "≥";
+            var lt = direction == ScoreDirection.LowerIsBetter ? ">" : "<";
             // The band is used as an index from 0 to 4. Band 0 uses "&gt;"/"&lt;" against cuts[0].
-            // Band n uses "≤"/"≥" against cuts[n-1]. With HigherIsBetter and cuts [40,30,20,10],
+            // Band n uses "≤"/"≥" against cuts[n-1]. With LowerIsBetter and cuts [40,30,20,10],
             // band 0 is "&gt; 40" and band 2 is "≤ 30".
             var idx = (int)band;
             var anchor = idx == 0 ? cuts[0] : cuts[idx - 1];

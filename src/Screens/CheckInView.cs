@@ -30,7 +30,7 @@ public sealed class CheckInView : ScreenViewBase
             {
                 Ctx.OpenGradeSheet(sheetView);
             }, primary: false).Control,
-            H(Banner("checkIn.honest", C.T("checkIn.honest"), warn: false),
+            H(Banner("checkIn.honest", C.T("checkIn.honest"), accent: false),
               Btn("checkIn.primary", C.T("checkIn.primary"), S.Begin, minWidth: width).Control));
         // Left alignment keeps the text column at its content width instead of stretching beside
         // the hero.

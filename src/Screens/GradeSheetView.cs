@@ -36,7 +36,7 @@ public static class GradeSheetView
             }
             stack.Children.Add(line);
         }
-        stack.Children.Add(Ds.HonestBanner("gradeSheet.honest", copy.GradeStatement, warn: false));
+        stack.Children.Add(Ds.HonestBanner("gradeSheet.honest", copy.GradeStatement, accent: false));
         var scroll = new ScrollViewer
         {
             Content = stack,

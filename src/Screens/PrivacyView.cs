@@ -18,7 +18,7 @@ public sealed class PrivacyView : ScreenViewBase
         var fileCount = PrivacyStore.Shared.StoredFileCount().ToString(CultureInfo.InvariantCulture);
         var erase = Btn("priv.erase", C.T("privacy.erase"), () => S.SetConfirmErase(true), primary: false);
         var back = Btn("priv.back", C.T("privacy.back"), S.BackToReport, primary: false);
-        var banner = Banner("priv.confirmBanner", C.T("privacy.confirmBanner"), warn: true);
+        var banner = Banner("priv.confirmBanner", C.T("privacy.confirmBanner"), accent: true);
         var confirm = Btn("priv.confirm", C.T("privacy.confirm"), S.EraseAll);
         var cancel = Btn("priv.cancel", C.T("privacy.cancel"), () => S.SetConfirmErase(false), primary: false);
 

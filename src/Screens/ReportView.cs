@@ -36,7 +36,7 @@ public sealed class ReportView : ScreenViewBase
             Section("report.sec4", At(sections, 3)),
             Reg(Footnotes(), "report.footnotes"),
             Section("report.sec5", At(sections, 4)),
-            Banner("report.honest", C.HonestyStatement, warn: false),
+            Banner("report.honest", C.HonestyStatement, accent: false),
             Caption("report.gradeNote", C.GradeStatement, "Ink3"),
             H(Btn("report.exportJson", At(C.Exports, 0), () => Ctx.SaveText("veltarex-raw.json", PrivacyStore.Shared.ExportJson(S.Outcomes, S.Candidate)), primary: false).Control,
               Btn("report.exportCsv", At(C.Exports, 1), () => Ctx.SaveText("veltarex-scorecard.csv", ScorecardBuilder.Csv(card)), primary: false).Control),

@@ -31,7 +31,7 @@ public sealed class RetestView : ScreenViewBase
         statusBody.Children.Add(Ds.Caption("retest.status.state", state.ToString(), "Brand"));
         statusBody.Children.Add(Ds.Text("retest.status.desc", rs.Description(state), "body", "Ink2"));
         statusBody.Children.Add(Ds.Caption("retest.status.honesty", rs.Honesty(), "Ink3"));
-        var statusPanel = Ds.Panel(pad: 4, fill: "Panel", stroke: "Line");
+        var statusPanel = Ds.Panel(radius: 4, fillKey: "Panel", lineKey: "Line");
         statusPanel.Child = statusBody;
 
         return V(

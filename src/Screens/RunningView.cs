@@ -47,7 +47,7 @@ public sealed class RunningView : ScreenViewBase
         var gapBody = Ds.VStack(Ds.Space("s1"));
         gapBody.Children.Add(Ds.Caption("run.gap.text", C.T("running.gapTitle"), "Ink2"));
         gapBody.Children.Add(gap.Control);
-        var gapPanel = Ds.Panel(pad: 4, fill: "BrandSoft", stroke: "BrandLine");
+        var gapPanel = Ds.Panel(radius: 4, fillKey: "BrandSoft", lineKey: "BrandLine");
         gapPanel.Child = gapBody;
 
         var interrupt = Btn("run.interrupt", C.T("running.interrupt"), () =>

@@ -26,6 +26,7 @@ public sealed class AppShell
     private readonly PhaseRouter _router = new();
     private readonly StageBackdrop _backdrop = new();
     private readonly DomainSidebar _sidebar = new();
+    private readonly SelectionHud _hud = new();
     private readonly Border _headerHost;
     private readonly List<FrameworkElement> _headerCells = new();
     private readonly List<string> _headerTags = new();
@@ -54,11 +55,11 @@ public sealed class AppShell
         _clock = new SessionClock(C.StatusWord(session.Phase));
         // Both toggles call Refresh at once. Light mode sets the design tokens before the rebuild
         // so the new view reads the new appearance.
-        _toggles = new ToggleStrip(onLargeText: large =>
+        _toggles = new ToggleStrip(applyLargeText: large =>
         {
             _largeText = large;
             Refresh();
-        }, onLightMode: light =>
+        }, applyAppearance: light =>
         {
             _lightAppearance = light;
             DesignTokens.Shared.SetAppearance(light);
@@ -69,6 +70,7 @@ public sealed class AppShell
         // The overlay layer ignores hit-testing, so anything drawn there never takes clicks meant
         // for the content underneath.
         hudLayer.IsHitTestVisible = false;
+        hudLayer.Children.Add(_hud.Control);
         BuildHeader();
         BuildFooter(footerHost);
     }
@@ -183,6 +185,8 @@ public sealed class AppShell
         // The sidebar hides only when measuring and the token asks for it.
         _sidebar.SetVisible(!measuring || !tokens.MeasuringSidebarHidden);
         _toggles.SetLocked(measuring && tokens.MeasuringPreferenceLocked);
+        _hud.SetProgress(_session.Outcomes.Count, DisplaySubjectCount);
+        _hud.SetMeasuring(measuring && tokens.MeasuringHudDataHidden);
         _clock.Update(C.StatusWord(phase));
         UpdateHeader(measuring);
 

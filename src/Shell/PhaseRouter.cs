@@ -71,7 +71,7 @@ public sealed class PhaseRouter
         var panel = Ds.VStack(spacing: Ds.Space("s2"));
         // Shows the phase's spec name, so the missing phase can be identified on screen.
         panel.Children.Add(Ds.Caption("phase.unregistered", phase.Spec(), "Warn"));
-        var border = Ds.Panel(padding: 8, fill: "WarnSoft", border: "Warn");
+        var border = Ds.Panel(radius: 8, fillKey: "WarnSoft", lineKey: "Warn");
         border.Child = panel;
         return border;
     }

@@ -40,7 +40,7 @@ public static class ScorecardBuilder
                     SubjectId = spec.Id,
                     Value = band,
                     Unit = spec.Unit,
-                    Source = spec.Derived ? LineSource.DirectionOfTravel : LineSource.PeerMean,
+                    Source = spec.Derived ? LineSource.L4 : LineSource.L1,
                     IsHypothesis = true,
                 });
             }
@@ -55,9 +55,9 @@ public static class ScorecardBuilder
         var line = card.Lines.FirstOrDefault(l => l.SubjectId == row.SubjectId);
         if (line is null) return null;
         var dir = SubjectCatalog.Shared.Require(row.SubjectId).ScoreDirection;
-        // Equality counts as reached either way: with LowerBetter and a line of 300, raw 280 and
+        // Equality counts as reached either way: with LowerIsBetter and a line of 300, raw 280 and
         // raw 300 both reach it.
-        return dir == ScoreDirection.LowerBetter ? raw <= line.Value : raw >= line.Value;
+        return dir == ScoreDirection.LowerIsBetter ? raw <= line.Value : raw >= line.Value;
     }
 
     public static IReadOnlyList<DomainProfileEntry> DomainProfile(Scorecard card)
@@ -75,7 +75,7 @@ public static class ScorecardBuilder
                 // of the domain's reached flag.
                 if (line is null || r.Raw is not { } raw || line.Value == 0) continue;
                 var dir = SubjectCatalog.Shared.Require(r.SubjectId).ScoreDirection;
-                ratios.Add(dir == ScoreDirection.LowerBetter
+                ratios.Add(dir == ScoreDirection.LowerIsBetter
                     ? line.Value / Math.Max(1e-6, raw)
                     : raw / Math.Max(1e-6, line.Value));
                 // A domain is reached only if every scored row reached; it stays null when no row
@@ -124,7 +124,7 @@ public static class ScorecardBuilder
             {
                 SubjectId = spec.Id,
                 Why = spec.Name + " · " + kind?.Interaction,
-                LineSource = spec.Derived ? LineSource.DirectionOfTravel : LineSource.PeerMean,
+                LineSource = spec.Derived ? LineSource.L4 : LineSource.L1,
             });
         }
         return items;
