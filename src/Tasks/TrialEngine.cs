@@ -115,8 +115,9 @@ public sealed class TrialEngine
     public SubjectOutcome BuildOutcome()
     {
         int valid = _components.RoundRTs.Count;
-        // The planned count is at least 1 even when the spec gives zero or negative rounds.
-        int planned = Math.Max(1, Rounds);
+        // The planned count is the rounds (at least 1) times the trials per round, the same count
+        // RunningView waits for before it ends the subject.
+        int planned = Math.Max(1, Rounds) * TrialsPerRound;
 
         // 成绩取带软件反应时的试次，主口径是算术平均（保留 0.1 ms）
         var rts = _components.TrialRTs.Where(x => x.HasValue).Select(x => x.Value).ToList();

@@ -26,7 +26,8 @@ public class ScoringTests
         Assert.Equal(250.5, o.Raw);
         Assert.Equal("250.5 ms", o.Display);
         Assert.Equal(new[] { "t0", "t1" }, o.Derived.Keys);
-        Assert.True(o.Validity.Usable);
+        Assert.False(o.Validity.Usable);
+        Assert.Equal((3, 5), (o.Validity.ValidRounds, o.Validity.TotalRounds));
         Assert.Equal((2, 1, 3), (te.Components.Correct, te.Components.Wrong, te.Components.TotalTrials));
         Assert.Equal(3, te.Components.TrialRTs.Count);
     }

@@ -53,6 +53,26 @@ public class SessionFlowTests
         Assert.Equal(PageState.Normal, s.PageState);
     }
 
+    [Fact]
+    public void ValidityCountsAnswersAgainstRoundsTimesTrials()
+    {
+        var s = Launch.AtFirstBrief();
+        Launch.RunSubject(s);
+        var full = s.Outcomes["A1"];
+        Assert.True(full.Validity.Usable);
+        Assert.Equal((3, 3, "有效 3 / 3"), (full.Validity.ValidRounds, full.Validity.TotalRounds, full.Note));
+
+        s.Redo();
+        s.StartSubject();
+        var te = s.ActiveTrial!;
+        te.StimulusOnset();
+        te.Record(true, 300);
+        s.FinishSubject(te.BuildOutcome(), te.Results, te.Components);
+        var cut = s.Outcomes["A1"];
+        Assert.Equal((PageState.PartialData, false, 3), (s.PageState, s.WillAdvance, cut.Validity.TotalRounds));
+        Assert.Equal(CopyBook.Shared.T("result.validityBad"), cut.Note);
+    }
+
     [Theory]
     [InlineData("report", Phase.Report)]
     [InlineData("privacy", Phase.Privacy)]
