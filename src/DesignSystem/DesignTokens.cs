@@ -157,7 +157,7 @@ public sealed class DesignTokens
     public double VeilOpacity(bool measuring)
     {
         JsonElement c = _root.GetProperty("cinematic");
-        return measuring ? c.GetProperty("measuring").GetProperty("veil-dark").GetDouble() : c.GetProperty("measuring").GetProperty("veil-light").GetDouble();
+        return measuring ? c.GetProperty("measuring").GetProperty("veil-dark").GetDouble() : c.GetProperty("nonMeasuring").GetProperty("veil-light").GetDouble();
     }
 
     public bool MeasuringSidebarHidden => SpecLoader.Shared.System.MeasurementMode.SidebarHidden;

@@ -160,7 +160,7 @@ public static class Ds
         };
         // The dash shows whenever showBand is false or band is null.
         var label = showBand && band != null ? band.ToString() : "—";
-        box.Child = Caption("chip." + subjectId, label, "Ink3");
+        box.Child = Caption("chip." + subjectId + ".label", label, "Ink3");
         return Id(box, "chip." + subjectId);
     }
 

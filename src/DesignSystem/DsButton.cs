@@ -33,11 +33,11 @@ public sealed class DsButton
             {
                 return;
             }
-            // Pressed lasts only for the synchronous callback. Afterwards the state is reset to
-            // Normal, replacing whatever the callback set.
+            // Pressed lasts only for the synchronous callback. Afterwards the state returns to
+            // Normal, unless the callback set another state (a toggle's Selected, say).
             SetState(ControlState.Pressed);
             _onClick();
-            SetState(ControlState.Normal);
+            if (State == ControlState.Pressed) SetState(ControlState.Normal);
         };
         SetState(ControlState.Normal);
     }

@@ -159,11 +159,12 @@ namespace VeltaRex.Feedback
                 // during it. It is not restored here; the next SetMeasuring resets it.
                 if (_bgm != null && !_measuring) _bgm.Volume = 0.05;
                 var p = new MediaPlayer { Source = MediaSource.CreateFromUri(new Uri(path)), Volume = 0.8 };
-                // This replaces the stored voice player without stopping the previous one.
+                // The previous voice player is disposed, which stops it, before this one replaces it.
+                if (_players.TryGetValue("voice", out var old)) old.Dispose();
                 _players["voice"] = p;
                 p.Play();
             }
-            catch { /* voice is flavor, never a blocker */ }
+            catch (Exception ex) { Log(fileName, "error", ex.GetType().Name); /* voice is flavor, never a blocker */ }
         }
 
         public void Preload(string cue)
@@ -191,9 +192,10 @@ namespace VeltaRex.Feedback
         public void Stop()
         {
             if (_bgm == null) return;
-            // Pause failures are ignored. The reference is cleared so the next StartLoop builds a
-            // new player.
+            // Pause failures are ignored. The player is disposed and the reference cleared, so the
+            // next StartLoop builds a new player.
             try { _bgm.Pause(); } catch { }
+            _bgm.Dispose();
             _bgm = null;
             Log("bgm", "stop");
         }
@@ -206,8 +208,8 @@ namespace VeltaRex.Feedback
             {
                 // One-shot cues play at 0.25 while measuring and 0.45 otherwise.
                 var p = new MediaPlayer { Source = MediaSource.CreateFromUri(new Uri(path)), IsLoopingEnabled = false, Volume = _measuring ? 0.25 : 0.45 };
-                // Keeps one reference per cue, replacing the player from an earlier play of the
-                // same cue.
+                // Keeps one player per cue: the one from an earlier play of the same cue is disposed.
+                if (_players.TryGetValue(cue, out var old)) old.Dispose();
                 _players[cue] = p;
                 p.Play();
                 // Only trialWrong is flagged as neutral.

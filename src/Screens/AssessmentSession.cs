@@ -201,6 +201,7 @@ public sealed class AssessmentSession
         {
             Index += 1;
             Phase = Phase.Brief;
+            PageState = PageState.Normal;
         }
         else
         {

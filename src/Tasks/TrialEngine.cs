@@ -75,7 +75,7 @@ public sealed class TrialEngine
             StimulusOnsetUptime = 0,
             ResponseUptime = 0,
             RtMs = softwareRtMs,
-            Correct = null,
+            Correct = correct,
             MetricUnit = _spec.Unit,
             InvalidReason = "",
             FrameDrop = false,

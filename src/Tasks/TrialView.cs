@@ -340,5 +340,8 @@ public sealed class TrialView
         int net = Math.Max(0, _motHits - _motFa);
         int need = Math.Max(1, (_spec?.IntParam("targets", 3) ?? 3) * bouts);
         Answered?.Invoke(true, 100.0 * net / need);
+        // A reported set starts over, so a further confirm deals new bouts instead of resending it.
+        _motBout = _motHits = _motFa = 0;
+        DealMot();
     }
 }

@@ -30,6 +30,7 @@ public class ScoringTests
         Assert.Equal((3, 5), (o.Validity.ValidRounds, o.Validity.TotalRounds));
         Assert.Equal((2, 1, 3), (te.Components.Correct, te.Components.Wrong, te.Components.TotalTrials));
         Assert.Equal(3, te.Components.TrialRTs.Count);
+        Assert.Equal(new bool?[] { true, false, true }, te.Results.Select(r => r.Correct));
     }
 
     [Fact]

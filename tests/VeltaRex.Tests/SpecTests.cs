@@ -1,4 +1,5 @@
 using VeltaRex.Contracts;
+using VeltaRex.DesignSystem;
 using VeltaRex.Shell;
 using VeltaRex.Subjects;
 using VeltaRex.Tasks;
@@ -30,6 +31,14 @@ public class SpecTests
         Assert.Throws<InvalidOperationException>(() => c.T("report.missing"));
         Assert.Throws<InvalidOperationException>(() => c.L("shell.status.missing"));
         Assert.Throws<InvalidOperationException>(() => c.T("shell.status.0"));
+    }
+
+    [Fact]
+    public void TheBackdropVeilComesFromTheMeasuringOrNonMeasuringSection()
+    {
+        var cinematic = SpecLoader.Shared.Design.RootElement.GetProperty("cinematic");
+        Assert.Equal(cinematic.GetProperty("measuring").GetProperty("veil-dark").GetDouble(), DesignTokens.Shared.VeilOpacity(true));
+        Assert.Equal(cinematic.GetProperty("nonMeasuring").GetProperty("veil-light").GetDouble(), DesignTokens.Shared.VeilOpacity(false));
     }
 
     [Fact]
