@@ -24,14 +24,14 @@ namespace VeltaRex.Capture
         Guid? _token;
         readonly Dictionary<string, CaptureComponents> _components = new Dictionary<string, CaptureComponents>();
         public string CurrentRunId => _meta?.RunId;
-        readonly List<string> _playbackLog = new List<string>();
-        public IReadOnlyList<string> Diagnostics => _playbackLog;
+        readonly List<string> _diagnostics = new List<string>();
+        public IReadOnlyList<string> Diagnostics => _diagnostics;
 
         RawCapture()
         {
             string appData = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
             _writer = new CaptureWriter(Path.Combine(appData, "VeltaRex"));
-            _playbackLog.Add("RawCapture.init root=" + _writer.ArchiveRoot);
+            _diagnostics.Add("RawCapture.init root=" + _writer.ArchiveRoot);
         }
 
         public void Activate()
@@ -83,7 +83,7 @@ namespace VeltaRex.Capture
                 Kind = "runStart", RunId = runId, CandidateId = candidateId, RecordedAt = now.ToString("o"),
                 SequenceSeed = seed, AppVersion = sys.AppVersion, CutVersion = sys.CutVersion,
             }, runId);
-            _playbackLog.Add($"runStart {runId} candidate={candidateId}");
+            _diagnostics.Add($"runStart {runId} candidate={candidateId}");
         }
 
         void EnsureRun(string candidateId)
@@ -135,7 +135,7 @@ namespace VeltaRex.Capture
             // Each snapshot is used once. A later Append for the same subject falls back to an
             // empty one.
             _components.Remove(outcome.SubjectId);
-            _playbackLog.Add($"subjectSummary {outcome.SubjectId} derived={derivedSource} trialRows={rows.Count}");
+            _diagnostics.Add($"subjectSummary {outcome.SubjectId} derived={derivedSource} trialRows={rows.Count}");
         }
 
         public void AppendDerivedSummaries(string sourceSubjectId, IReadOnlyList<TaskResult> trials, SubjectOutcome source)
@@ -157,7 +157,7 @@ namespace VeltaRex.Capture
                     Components = snap,
                 }, meta.RunId);
                 meta.SubjectCount += 1;
-                _playbackLog.Add($"subjectSummary {d.Id} derived=true trialRows=0 source={sourceSubjectId}");
+                _diagnostics.Add($"subjectSummary {d.Id} derived=true trialRows=0 source={sourceSubjectId}");
             }
             _meta = meta;
             _writer.WriteMeta(meta);
@@ -184,7 +184,7 @@ namespace VeltaRex.Capture
             _meta.EndedAt = DateTime.UtcNow.ToString("o");
             _meta.ScorecardSha256 = sha;
             _writer.WriteMeta(_meta);
-            _playbackLog.Add($"runEnd {_meta.RunId} sha256={sha ?? "null"}");
+            _diagnostics.Add($"runEnd {_meta.RunId} sha256={sha ?? "null"}");
         }
 
         void Reset()

@@ -84,18 +84,17 @@ public sealed class SelectionHud
         var corners = new Grid();
         for (int i = 0; i < 4; i++)
         {
-            // h is the tall 1.5-wide stroke and v the flat one; together they draw an L in each
-            // corner.
-            var h = new Rectangle { Width = 1.5, Height = CornerLen, Fill = T.Brush("BrandLine") };
-            var v = new Rectangle { Height = 1.5, Width = CornerLen, Fill = T.Brush("BrandLine") };
+            // The tall 1.5-wide stroke and the flat one together draw an L in each corner.
+            var tall = new Rectangle { Width = 1.5, Height = CornerLen, Fill = T.Brush("BrandLine") };
+            var flat = new Rectangle { Height = 1.5, Width = CornerLen, Fill = T.Brush("BrandLine") };
             var g = new Grid
             {
                 HorizontalAlignment = i % 2 == 0 ? HorizontalAlignment.Left : HorizontalAlignment.Right,
                 VerticalAlignment = i < 2 ? VerticalAlignment.Top : VerticalAlignment.Bottom,
                 Margin = new Thickness(10),
             };
-            g.Children.Add(h);
-            g.Children.Add(v);
+            g.Children.Add(tall);
+            g.Children.Add(flat);
             Ds.Id(g, "hud.corner." + i);
             corners.Children.Add(g);
         }

@@ -62,7 +62,7 @@ public sealed class RetestStatus
 
         // Runs whose metadata could not be read are dropped before counting. Two readable runs are
         // still required.
-        var metas = distinct.Select(captureMeta).Where(m => m != null).Cast<RunMeta>().ToList();
+        var metas = distinct.Select(ReadMeta).Where(m => m != null).Cast<RunMeta>().ToList();
         if (metas.Count < 2 || metas.Any(m => string.IsNullOrEmpty(m.EndedAt)))
             return RetestState.NO_VALID_PAIR;                            // 元数据不可得 / ended_at 为空
         var first = metas[0];
@@ -79,7 +79,7 @@ public sealed class RetestStatus
             : RetestState.OK;                                            // 条件满足
     }
 
-    private static RunMeta? captureMeta(string runId)
+    private static RunMeta? ReadMeta(string runId)
     {
         try { return new CaptureWriter(RawCapture.Shared.ArchiveRoot).ReadMeta(runId); }
         catch { return null; }                                           // 元数据不可读 = 不可比

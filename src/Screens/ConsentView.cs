@@ -25,16 +25,16 @@ public sealed class ConsentView : ScreenViewBase
         // In the Permission state accept and decline are hidden and the denied note with its
         // reread button is shown. All four are always built, so every state holds the same
         // elements.
-        var ripple = S.PageState == PageState.Permission;
+        var refused = S.PageState == PageState.Permission;
         var accept = Btn("consent.accept", C.T("consent.accept"), () => S.GrantConsent(true));
         var decline = Btn("consent.decline", C.T("consent.decline"), () => S.GrantConsent(false), primary: false);
         var denied = Note("consent.denied", C.T("consent.deniedNote"));
         // Reread grants consent just as accept does.
         var reread = Btn("consent.reread", C.T("consent.reread"), () => S.GrantConsent(true));
-        accept.Control.Visibility = ripple ? Visibility.Collapsed : Visibility.Visible;
-        decline.Control.Visibility = ripple ? Visibility.Collapsed : Visibility.Visible;
-        denied.Visibility = ripple ? Visibility.Visible : Visibility.Collapsed;
-        reread.Control.Visibility = ripple ? Visibility.Visible : Visibility.Collapsed;
+        accept.Control.Visibility = refused ? Visibility.Collapsed : Visibility.Visible;
+        decline.Control.Visibility = refused ? Visibility.Collapsed : Visibility.Visible;
+        denied.Visibility = refused ? Visibility.Visible : Visibility.Collapsed;
+        reread.Control.Visibility = refused ? Visibility.Visible : Visibility.Collapsed;
 
         return V(
             Kicker("consent.kicker", C.T("consent.kicker")),

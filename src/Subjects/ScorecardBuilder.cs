@@ -33,12 +33,12 @@ public static class ScorecardBuilder
             });
             // Subjects without a ReferenceValue get no line, so they are never counted as reached
             // or below.
-            if (spec.ReferenceValue is { } band)
+            if (spec.ReferenceValue is { } reference)
             {
                 lines.Add(new ReferenceLine
                 {
                     SubjectId = spec.Id,
-                    Value = band,
+                    Value = reference,
                     Unit = spec.Unit,
                     Source = spec.Derived ? LineSource.L4 : LineSource.L1,
                     IsHypothesis = true,

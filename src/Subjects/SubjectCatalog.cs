@@ -92,8 +92,8 @@ public sealed class SubjectBriefInfo
         var system = SpecLoader.Shared.System;
         var kind = system.TrialKinds.FirstOrDefault(k => k.Kind == s.TrialKind);
         var copy = CopyBook.Shared;
-        var line = s.ReferenceValue is { } band
-            ? $"{DirectionX.Symbol(s.ScoreDirection)} {band:0.##} {s.Unit}"
+        var line = s.ReferenceValue is { } reference
+            ? $"{DirectionX.Symbol(s.ScoreDirection)} {reference:0.##} {s.Unit}"
             : copy.L("brief.sourceValues")[1];
         var source = s.Derived ? copy.L("brief.sourceValues")[1] : copy.L("brief.sourceValues")[0];
         // Derived subjects show the "derived" kind's interaction as prep; others list their params

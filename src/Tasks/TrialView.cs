@@ -175,11 +175,11 @@ public sealed class TrialView
     {
         if (_probe) { ProbeTap(index); return; }
         if (_spec?.Id == "D1") { MotTap(index); return; }
-        bool onset = index == 0;     // 自测用的占位判据：一键 = 命中第一格
+        bool hit = index == 0;     // 自测用的占位判据：一键 = 命中第一格
         var c = _cells[index];
-        c.Background = T.Brush(onset ? "OkSoft" : "LineSoft");
-        c.BorderBrush = T.Brush(onset ? "Ok" : "Line");
-        Answered?.Invoke(onset, null);
+        c.Background = T.Brush(hit ? "OkSoft" : "LineSoft");
+        c.BorderBrush = T.Brush(hit ? "Ok" : "Line");
+        Answered?.Invoke(hit, null);
     }
 
     // —— 探测脚本：每轮随机发牌（圆与实心方块各约一半）；
@@ -192,8 +192,8 @@ public sealed class TrialView
         _kinds = new int[n];
         // The first n / 2 indices start as solid squares and the rest as rings before shuffling.
         // For example, n = 5 gives 2 squares and 3 rings.
-        int rings = n / 2;
-        for (int i = 0; i < n; i++) _kinds[i] = i >= rings ? 1 : 0;
+        int squares = n / 2;
+        for (int i = 0; i < n; i++) _kinds[i] = i >= squares ? 1 : 0;
         for (int i = n - 1; i > 0; i--)   // Fisher–Yates
         {
             int j = _rng.Next(i + 1);
