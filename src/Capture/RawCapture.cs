@@ -130,7 +130,6 @@ namespace VeltaRex.Capture
             meta.SubjectCount += 1;
             // Counts rows actually written, so derived subjects add zero here.
             meta.TrialCount += rows.Count;
-            _meta = meta;
             _writer.WriteMeta(meta);
             // Each snapshot is used once. A later Append for the same subject falls back to an
             // empty one.
@@ -159,7 +158,6 @@ namespace VeltaRex.Capture
                 meta.SubjectCount += 1;
                 _diagnostics.Add($"subjectSummary {d.Id} derived=true trialRows=0 source={sourceSubjectId}");
             }
-            _meta = meta;
             _writer.WriteMeta(meta);
         }
 

@@ -12,7 +12,7 @@ namespace VeltaRex.DesignSystem;
 public sealed class DomainSidebar
 {
     public FrameworkElement Control => _root;
-    private readonly Microsoft.UI.Xaml.Controls.ScrollViewer _scroll = new() { VerticalScrollBarVisibility = ScrollBarVisibility.Auto };
+    private readonly ScrollViewer _scroll = new() { VerticalScrollBarVisibility = ScrollBarVisibility.Auto };
     private readonly StackPanel _list = Ds.VStack(4);
     private readonly Border _root;
     private readonly Dictionary<string, Border> _cells = new();
@@ -37,12 +37,12 @@ public sealed class DomainSidebar
             {
                 var cell = new Border
                 {
-                    Background = DomainSidebar.T.Brush("Panel"),
-                    BorderBrush = DomainSidebar.T.Brush("LineSoft"),
+                    Background = T.Brush("Panel"),
+                    BorderBrush = T.Brush("LineSoft"),
                     BorderThickness = new Thickness(1),
-                    CornerRadius = new CornerRadius(DomainSidebar.T.Radius("small")),
-                    Padding = new Thickness(DomainSidebar.T.Space("s2")),
-                    MinHeight = DomainSidebar.T.MinHit,
+                    CornerRadius = new CornerRadius(T.Radius("small")),
+                    Padding = new Thickness(T.Space("s2")),
+                    MinHeight = T.MinHit,
                 };
                 StackPanel row = Ds.HStack(Ds.Space("s2"));
                 row.Children.Add(Ds.Caption("sidebar.id." + s.Id, s.Id, "Brand"));
@@ -60,10 +60,10 @@ public sealed class DomainSidebar
         _root = new Border
         {
             Width = 236,
-            Background = DomainSidebar.T.Brush("Panel"),
-            BorderBrush = DomainSidebar.T.Brush("LineSoft"),
+            Background = T.Brush("Panel"),
+            BorderBrush = T.Brush("LineSoft"),
             BorderThickness = new Thickness(0, 0, 1, 0),
-            Padding = new Thickness(DomainSidebar.T.Space("s3")),
+            Padding = new Thickness(T.Space("s3")),
             Child = _scroll,
         };
         Ds.Id(_root, "shell.sidebar");

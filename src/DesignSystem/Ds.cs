@@ -131,7 +131,7 @@ public static class Ds
         {
             var box = new Border
             {
-                Background = T.Brush(DesignTokens.Shared.GradeColorKey(Enum.TryParse<GradeBand>(b.Rank, out var gb) ? gb : (GradeBand)0)),
+                Background = T.Brush(T.GradeColorKey(Enum.TryParse<GradeBand>(b.Rank, out var gb) ? gb : GradeBand.D)),
                 CornerRadius = new CornerRadius(T.Radius("small")),
                 Padding = new Thickness(T.Space("s2")),
                 MinWidth = T.MinHit,

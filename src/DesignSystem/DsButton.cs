@@ -18,10 +18,10 @@ public sealed class DsButton
         _primary = primary;
         _onClick = onClick;
         // If minWidth is zero or negative, the minimum hit size is used for the width.
-        var b = new Button { Content = content, MinWidth = minWidth > 0 ? minWidth : DsButton.T.MinHit, MinHeight = DsButton.T.MinHit };
-        b.FontSize = DsButton.T.FontSize("body");
-        b.Padding = new Thickness(DsButton.T.Space("s4"), DsButton.T.Space("s2"), DsButton.T.Space("s4"), DsButton.T.Space("s2"));
-        b.CornerRadius = new CornerRadius(DsButton.T.Radius("small"));
+        var b = new Button { Content = content, MinWidth = minWidth > 0 ? minWidth : T.MinHit, MinHeight = T.MinHit };
+        b.FontSize = T.FontSize("body");
+        b.Padding = new Thickness(T.Space("s4"), T.Space("s2"), T.Space("s4"), T.Space("s2"));
+        b.CornerRadius = new CornerRadius(T.Radius("small"));
         Control = b;
         Ds.Id(Control, id);
         AutomationProperties.SetName(Control, content);

@@ -15,8 +15,8 @@ public sealed class CheckInView : ScreenViewBase
         var width = SpecNumber("checkIn.primary", "minWidth", DesignTokens.Shared.MinHit);
         // Read once per compose and captured by the link handler below. GetProperty throws if
         // gradeSheet or its view entry is missing; a null string becomes empty.
-        var sheetView = (Spec.Screens.RootElement
-            .GetProperty("gradeSheet").GetProperty("view").GetString() ?? "");
+        var sheetView = Spec.Screens.RootElement
+            .GetProperty("gradeSheet").GetProperty("view").GetString() ?? "";
 
         var meta = V(
             Kicker("checkIn.kicker", C.T("checkIn.kicker")),

@@ -37,7 +37,7 @@ public sealed class RunningView : ScreenViewBase
         var body = spec == null ? Ds.VStack(12) : BuildCanvas(spec, totalTrials);
 
         // 回合间休息：GAP 区 + 继续按钮
-        var gap = new DsButton("run.gap.action", C.GapRound((S.ActiveTrial?.CurrentRound ?? 1)), () =>
+        var gap = new DsButton("run.gap.action", C.GapRound(S.ActiveTrial?.CurrentRound ?? 1), () =>
         {
             // The round advances before the onset is marked, so the new round's first trial is
             // timed from this click.

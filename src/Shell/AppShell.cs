@@ -10,7 +10,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
-using CopyBook = VeltaRex.Contracts.CopyBook;
 
 namespace VeltaRex.Shell;
 

@@ -147,7 +147,7 @@ public sealed class TrialEngine
             Raw = avg,
             Unit = _spec.Unit,
             Display = avg.HasValue ? $"{avg.Value.ToString("0.0", CultureInfo.InvariantCulture)} {_spec.Unit}" : copy.Verdicts[0],
-            Detail = _spec.Formula + " · " + copy.ValidityOk(valid, planned) + " · " + copy.T("result.noBand") + "",
+            Detail = _spec.Formula + " · " + copy.ValidityOk(valid, planned) + " · " + copy.T("result.noBand"),
             Validity = validity,
             Note = validity.Usable ? copy.ValidityOk(valid, planned) : copy.T("result.validityBad"),
             // 逐试次一行（t0…tN-1），只含带软件反应时的试次

@@ -16,13 +16,13 @@ namespace VeltaRex.Tasks;
 /// </summary>
 public sealed class TrialView
 {
-    static VeltaRex.DesignSystem.DesignTokens T => VeltaRex.DesignSystem.DesignTokens.Shared;
+    static DesignTokens T => DesignTokens.Shared;
 
     /// <summary>
     /// The D1 path sends a percentage score in the second slot, not a time.
     /// </summary>
     public event Action<bool, double?> Answered;   // (正确?, 时间ms?)
-    private SubjectSpec _spec;
+    private readonly SubjectSpec _spec;
 
     public TrialView(SubjectSpec spec)
     {
@@ -174,7 +174,7 @@ public sealed class TrialView
     void OnCell(int index)
     {
         if (_probe) { ProbeTap(index); return; }
-        if (_spec?.Id == "D1") { MotTap(index); return; }
+        if (_spec.Id == "D1") { MotTap(index); return; }
         bool hit = index == 0;     // 自测用的占位判据：一键 = 命中第一格
         var c = _cells[index];
         c.Background = T.Brush(hit ? "OkSoft" : "LineSoft");
@@ -287,7 +287,7 @@ public sealed class TrialView
         _motTargets.Clear();
         int n = _cells.Count;
         // The number of targets never exceeds the number of cells.
-        int targets = Math.Min(_spec?.IntParam("targets", 3) ?? 3, n);
+        int targets = Math.Min(_spec.IntParam("targets", 3), n);
         // Random sort keys shuffle the indices, and the first `targets` of them become lit.
         foreach (int i in Enumerable.Range(0, n).OrderBy(_ => _rng.Next()).Take(targets))
             _motTargets.Add(i);
@@ -332,13 +332,13 @@ public sealed class TrialView
         _motHits += hit;
         _motFa += fa;
         // The bout count is reread from the spec on each confirm.
-        int bouts = _spec?.IntParam("bouts", 4) ?? 4;
+        int bouts = _spec.IntParam("bouts", 4);
         _motBout++;
         if (_motBout < bouts) { DealMot(); return; }
         // False alarms cancel hits, with a floor of 0. For example, 3 targets × 4 bouts gives need
         // = 12; 10 hits and 2 false alarms give 8 / 12 ≈ 66.7, sent as a correct answer.
         int net = Math.Max(0, _motHits - _motFa);
-        int need = Math.Max(1, (_spec?.IntParam("targets", 3) ?? 3) * bouts);
+        int need = Math.Max(1, _spec.IntParam("targets", 3) * bouts);
         Answered?.Invoke(true, 100.0 * net / need);
         // A reported set starts over, so a further confirm deals new bouts instead of resending it.
         _motBout = _motHits = _motFa = 0;
