@@ -7,7 +7,7 @@ using VeltaRex.Contracts;
 
 namespace VeltaRex.DesignSystem;
 
-/// <summary>Bouton du cockpit avec état de contrôle (commit 5, §9.5) et atteignable clavier (§9.8).</summary>
+/// <summary>Bouton du cockpit avec état de contrôle (§9.5) et atteignable clavier (§9.8).</summary>
 public sealed class DsButton
 {
     public Button Control { get; }

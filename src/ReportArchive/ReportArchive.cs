@@ -103,7 +103,7 @@ namespace VeltaRex.ReportArchive
                     H((e.Ratio.Value * 100).ToString("0")) + "% / " + H(c.TableHeader[3])) + "</li>");
             sb.AppendLine("</ul>");
 
-            // ---- B: vector
+            // ---- B: verdict
             sb.AppendLine("<h2>" + H(c.ReportSections[2]) + "</h2>");
             sb.AppendLine("<p>" + H(ScorecardBuilder.VerdictOf(card).Summary) + "</p>");
 
