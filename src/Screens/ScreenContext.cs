@@ -1,12 +1,3 @@
-using Microsoft.UI.Xaml;
-using Microsoft.UI.Xaml.Controls;
-using VeltaRex.Contracts;
-using VeltaRex.DesignSystem;
-using VeltaRex.Resources;
-using VeltaRex.Shell;
-using System.Text.Json;
-using Ds = VeltaRex.DesignSystem.Ds;
-
 namespace VeltaRex.Screens;
 
 /// <summary>
